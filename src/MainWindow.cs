@@ -9,14 +9,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using DTS.DASLib.Command.SLICE;
-using DTS.DASLib.Communication;
-using DTS.DASLib.DASFactory;
-using DTS.DASLib.Service;
-using DTS.Slice.Controls;
-using DTS.Utilities.Logging;
+using RALMEDEX.DASLib.Command.SLICE;
+using RALMEDEX.DASLib.Communication;
+using RALMEDEX.DASLib.DASFactory;
+using RALMEDEX.DASLib.Service;
+using RALMEDEX.Slice.Controls;
+using RALMEDEX.Utilities.Logging;
 using SLICE_FirmwareUpdater.Properties;
-using DeviceClasses = DTS.DASLib.Command.SLICE.MulticastCommands.DeviceClasses;
+using DeviceClasses = RALMEDEX.DASLib.Command.SLICE.MulticastCommands.DeviceClasses;
 
 namespace SLICE_FirmwareUpdater
 {
@@ -131,7 +131,7 @@ namespace SLICE_FirmwareUpdater
             _factory = new DASFactory(/*UseSerialPort:*/false);
         }
 
-        private readonly DTS.Utilities.DotNetProgrammingConstructs.Property<string> _Version = new DTS.Utilities.DotNetProgrammingConstructs.Property<string>(typeof(MainWindow).FullName + ".Version", null, /*saveLastValue:*/false);
+        private readonly RALMEDEX.Utilities.DotNetProgrammingConstructs.Property<string> _Version = new RALMEDEX.Utilities.DotNetProgrammingConstructs.Property<string>(typeof(MainWindow).FullName + ".Version", null, /*saveLastValue:*/false);
 
         /// <summary>
         /// One at a time for firmware update.
