@@ -573,6 +573,7 @@ namespace SLICE_FirmwareUpdater
                     _cancelSource?.Cancel();
                 }
             }
+            _autoDiscovery.StopMulticastAutoDiscovery();
             base.OnFormClosing(e);
         }
 
