@@ -33,11 +33,12 @@ namespace SLICE_FirmwareUpdater.Tests
         {
             List<string> steps = new List<string>();
             DataGridView grid = Ui.Grid(window);
+            DataGridViewRow row = Ui.Row(window, serial);
             grid.CellValueChanged += (sender, e) =>
             {
-                if (grid.Columns[e.ColumnIndex].Name == "Operation" && Ui.Cell(window, serial, "Serial") != null &&
-                    e.RowIndex == Ui.Row(window, serial).Index && !string.IsNullOrEmpty(Ui.Cell(window, serial, "Operation")))
-                    steps.Add(Ui.Cell(window, serial, "Operation"));
+                string operation = row.Cells["Operation"].Value?.ToString();
+                if (e.RowIndex == row.Index && grid.Columns[e.ColumnIndex].Name == "Operation" && !string.IsNullOrEmpty(operation))
+                    steps.Add(operation);
             };
             return steps;
         }
