@@ -717,7 +717,8 @@ namespace SLICE_FirmwareUpdater
 
         private bool AnyLocked(DiscoveredSlice[] das)
         {
-            return Array.Exists(das, x => _lockedDAS.Contains(x));
+            lock (_lockedDAS)
+                return Array.Exists(das, x => _lockedDAS.Contains(x));
         }
 
         private static bool AllConnected(DiscoveredSlice[] das)
@@ -851,7 +852,8 @@ namespace SLICE_FirmwareUpdater
             foreach (DiscoveredSlice slice in dasEntryArray)
             {
                 // track this, we're gonna update it
-                _lockedDAS.Add(slice);
+                lock (_lockedDAS)
+                    _lockedDAS.Add(slice);
 
                 string ip = slice.Ip;
                 // The port is stripped before adding to the host list, so a distributor address
@@ -926,13 +928,16 @@ namespace SLICE_FirmwareUpdater
                 // A negative percent clears the progress cell.
                 UpdateProgress(dasEntry, -1);
                 UpdateOperation(dasEntry, "Done");
-
-                _lockedDAS.Remove(dasEntry);
             }
             catch (Exception ex)
             {
                 string message = "Failed to update [" + dasEntry.Serial + "] - " + ex.Message;
                 LogAndShowError(message);
+            }
+            finally
+            {
+                lock (_lockedDAS)
+                    _lockedDAS.Remove(dasEntry);
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using Xunit;
@@ -36,21 +35,15 @@ namespace SLICE_FirmwareUpdater.Tests
         [Fact]
         public void Discovery_StoppedStandInGoesOffline()
         {
-            string pid = Environment.GetEnvironmentVariable("DEVICE_PIDS").Split(' ')[2];
             Ui.Run(window =>
             {
                 Ui.Rows(window, "Online", "S6-0001", "S6A-0002", "PRO-0003");
-                Process.Start("kill", "-STOP " + pid).WaitForExit();
-                try
+                Ui.WhileStopped(2, () =>
                 {
                     Assert.True(Ui.Until(() => Ui.Cell(window, "PRO-0003", "Status") == "Offline"));
                     Assert.Equal("Online", Ui.Cell(window, "S6-0001", "Status"));
                     Assert.Equal("Online", Ui.Cell(window, "S6A-0002", "Status"));
-                }
-                finally
-                {
-                    Process.Start("kill", "-CONT " + pid).WaitForExit();
-                }
+                });
             });
         }
     }

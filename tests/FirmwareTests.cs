@@ -94,6 +94,24 @@ namespace SLICE_FirmwareUpdater.Tests
         }
 
         [Fact]
+        public void ConnectUpdateFW_DeviceUnreachable_ReportsAndFreesRow()
+        {
+            Ui.Run(window =>
+            {
+                DiscoveredSlice[] rows = Ui.Rows(window, "Online", "PRO-0003");
+                Ui.WhileStopped(2, () =>
+                {
+                    List<string> texts = new List<string>();
+                    Ui.Answer(Choose(Image("2.3.0")), Ui.Note(texts));
+                    Ui.Click(window, "OnConnectAndUpdate", rows);
+                    Assert.True(Ui.Until(() => texts.Count > 0), "no error shown");
+                    Assert.Contains("not updating [PRO-0003] - connection not available", texts);
+                    Assert.Equal(new[] { "Connect", "Connect - Update FW" }, Ui.Menu(window, rows).Select(m => m.Text));
+                });
+            });
+        }
+
+        [Fact]
         public void UpdateFirmware_MixedClassesMissingFileOrCancel_StartNothing()
         {
             Ui.Run(window =>

@@ -85,6 +85,21 @@ namespace SLICE_FirmwareUpdater.Tests
             return menu.MenuItems.Cast<MenuItem>().Where(item => item.Visible).ToArray();
         }
 
+        /// <summary>Runs the action while the stand-in device at that place in DEVICE_PIDS is stopped.</summary>
+        public static void WhileStopped(int device, Action action)
+        {
+            string pid = Environment.GetEnvironmentVariable("DEVICE_PIDS").Split(' ')[device];
+            Process.Start("kill", "-STOP " + pid).WaitForExit();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Process.Start("kill", "-CONT " + pid).WaitForExit();
+            }
+        }
+
         public static DASFactory Factory
         {
             get { return (DASFactory)typeof(MainWindow).GetField("_factory", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
