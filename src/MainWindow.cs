@@ -674,6 +674,9 @@ namespace SLICE_FirmwareUpdater
 
         private void dg_DAS_List_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
+            // A double click on a column header comes with row index -1.
+            if (e.RowIndex < 0)
+                return;
             DiscoveredSlice device = dg_DAS_List.Rows[e.RowIndex].DataBoundItem as DiscoveredSlice;
             if (device == null)
                 return;

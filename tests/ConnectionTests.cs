@@ -27,12 +27,16 @@ namespace SLICE_FirmwareUpdater.Tests
         }
 
         [Fact]
-        public void Connect_ByDoubleClickingRow()
+        public void Connect_ByDoubleClickingRow_NotHeader()
         {
             Ui.Run(window =>
             {
                 Ui.Rows(window, "Online", "S6A-0002");
                 DataGridView grid = Ui.Grid(window);
+                // A column header's double click, as Windows' grid raises it (Mono's raises none).
+                typeof(MainWindow).GetMethod("dg_DAS_List_CellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(window, new object[] { grid, new DataGridViewCellEventArgs(0, -1) });
+                Assert.Empty(Ui.Factory.SliceDBHostNames);
                 typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, Ui.Row(window, "S6A-0002").Index) });
                 Ui.Rows(window, "Connected", "S6A-0002");
