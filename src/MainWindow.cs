@@ -971,13 +971,13 @@ namespace SLICE_FirmwareUpdater
                 RebootIfNeeded(com, discoveredSlice);
                 // Requires jump in way we connect to it - remove
                 List<string> connectedStrings = _factory.SliceDBHostNames.ToList();
-                // This removes the address exactly as shown in the grid; if that is a "host:port"
-                // string while the list holds only the host, nothing is removed.
-                connectedStrings.Remove(discoveredSlice.Ip);
+                // The host part alone, as ConnectAnyDevicesThatNeedToConnect added it.
+                string ip = GetIP(discoveredSlice.Ip);
+                connectedStrings.Remove(ip);
                 _factory.SliceDBHostNames = connectedStrings.ToArray();
                 // 3000 ms gives the device time to drop off before it is re-added.
                 Thread.Sleep(3000); // Bootloading timeout goes here.
-                connectedStrings.Add(discoveredSlice.Ip);
+                connectedStrings.Add(ip);
                 _factory.SliceDBHostNames = connectedStrings.ToArray();
                 // After this, the its COM will be invalid and we'll need a new one.
                 WaitForDevicesToConnect(new[] { discoveredSlice }, 7000);
