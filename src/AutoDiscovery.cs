@@ -44,21 +44,26 @@ namespace SLICE_FirmwareUpdater
         }
         public void StopMulticastAutoDiscovery()
         {
+            Task scanTask;
             lock (_multicastLock)
             {
                 if (_scanTask == null || _scanTask.IsCompleted)
                     return;
                 if (tokenSource.Token.CanBeCanceled)
                     tokenSource.Cancel();
+                scanTask = _scanTask;
             }
 
             // The wait happens outside the lock, because the scan task takes _multicastLock in
             // UpdateDevices and would deadlock if Stop still held it.
-            _scanTask.Wait();
+            scanTask.Wait();
 
-            // Cleared outside the lock, so a Start racing with this line can have its new task
-            // reference overwritten with null.
-            _scanTask = null;
+            // Cleared only if no Start has put a new task there meanwhile.
+            lock (_multicastLock)
+            {
+                if (_scanTask == scanTask)
+                    _scanTask = null;
+            }
         }
         //this cancelation token is for the background Multicast scanning task.
         CancellationTokenSource tokenSource = new CancellationTokenSource();
@@ -87,8 +92,8 @@ namespace SLICE_FirmwareUpdater
                     networkInterface.Speed < minimumSpeed ||
                     networkInterface.Description.ToLower().Contains("virtual") ||
                     networkInterface.Name.ToLower().Contains("virtual") ||
-                    networkInterface.Description.ToLower().Contains("bluethooth") ||
-                    networkInterface.Name.ToLower().Contains("bluethooth") ||
+                    networkInterface.Description.ToLower().Contains("bluetooth") ||
+                    networkInterface.Name.ToLower().Contains("bluetooth") ||
                     networkInterface.Description.Equals("Microsoft Loopback Adapter", StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
@@ -223,12 +228,15 @@ namespace SLICE_FirmwareUpdater
                     dictParents[ (device.Mac).Replace('-',':').ToUpper() ] = device;
 
             }
-            // Clear and refill are done without _multicastLock, while GetDiscoveredDevices may
-            // read the list from another thread.
-            _discoveredDevices.Clear();
-            foreach (var device in dd)
-                _discoveredDevices.Add(device);
-            return _discoveredDevices.ToArray();
+            // Cleared and refilled under _multicastLock, as GetDiscoveredDevices reads the list
+            // from another thread.
+            lock (_multicastLock)
+            {
+                _discoveredDevices.Clear();
+                foreach (var device in dd)
+                    _discoveredDevices.Add(device);
+                return _discoveredDevices.ToArray();
+            }
         }
         /// <summary>
         /// Scans repeatedly until the token is cancelled; a null or empty filter keeps every device
