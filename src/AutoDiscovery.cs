@@ -73,7 +73,7 @@ namespace SLICE_FirmwareUpdater
         {
             _dasFactory = dasFactory;
         }
-        //good old fasion lock object. Used to keep track of the list of known Multicast Devices.
+        //good old-fashioned lock object. Used to keep track of the list of known Multicast Devices.
         private static readonly object _multicastLock = new object();
 
         /// <summary>
@@ -120,43 +120,43 @@ namespace SLICE_FirmwareUpdater
             List<NetworkInterface> availableNetworkInterfaces = GetAvailableNetworkInterfaces();
             if (availableNetworkInterfaces == null)
                 return new List<HostInfo>();
-            List<HostInfo> hi = new List<HostInfo>();
-            foreach (NetworkInterface item in availableNetworkInterfaces)
+            List<HostInfo> hosts = new List<HostInfo>();
+            foreach (NetworkInterface networkInterface in availableNetworkInterfaces)
             {
-                if (supportMulticastOnly && InvalidNIC(item))
+                if (supportMulticastOnly && InvalidNIC(networkInterface))
                     continue;
-                if (item.Description.Contains("Npcap"))
+                if (networkInterface.Description.Contains("Npcap"))
                     continue;
-                foreach (UnicastIPAddressInformation item2 in item.GetIPProperties().UnicastAddresses)
+                foreach (UnicastIPAddressInformation unicastAddress in networkInterface.GetIPProperties().UnicastAddresses)
                 {
-                    byte[] addressBytes = item2.Address.GetAddressBytes();
+                    byte[] addressBytes = unicastAddress.Address.GetAddressBytes();
                     // Link-local 169.254.x.x addresses mean the adapter got no real address, so
                     // they are skipped and logged.
                     if (4 == addressBytes.Length && addressBytes[0] == 169 && addressBytes[1] == 254)
                     {
-                        RALMEDEX.Utilities.Logging.APILogger.Log("skipping " + item.Name + "\\" + item.Description + " as it has a 169.254 address");
+                        APILogger.Log("skipping " + networkInterface.Name + "\\" + networkInterface.Description + " as it has a 169.254 address");
                         continue;
                     }
 
-                    if (item2.Address.AddressFamily == AddressFamily.InterNetwork)
+                    if (unicastAddress.Address.AddressFamily == AddressFamily.InterNetwork)
                     {
                         string startAddress;
                         string endAddress;
                         // Called only for IPv4, so the address and the mask have the same byte
                         // length.
-                        GetStartAndEndAddress(item2.Address, item2.IPv4Mask, out startAddress, out endAddress);
-                        hi.Add(new HostInfo
+                        GetStartAndEndAddress(unicastAddress.Address, unicastAddress.IPv4Mask, out startAddress, out endAddress);
+                        hosts.Add(new HostInfo
                         {
-                            HostIpAddress = item2.Address.ToString(),
-                            HostNetworkId = item.Id,
-                            HostMacAddress = GetMACAddress(item.Id),
+                            HostIpAddress = unicastAddress.Address.ToString(),
+                            HostNetworkId = networkInterface.Id,
+                            HostMacAddress = GetMACAddress(networkInterface.Id),
                             StartAddress = startAddress,
                             EndAddress = endAddress
                         });
                     }
                 }
             }
-            return hi;
+            return hosts;
         }
         /// <summary>
         /// Returns an empty string when the id matches no usable adapter. Bytes are joined with
@@ -164,24 +164,24 @@ namespace SLICE_FirmwareUpdater
         /// </summary>
         private static string GetMACAddress(string id)
         {
-            string text = string.Empty;
+            string macAddress = string.Empty;
             List<NetworkInterface> availableNetworkInterfaces = GetAvailableNetworkInterfaces();
             if (availableNetworkInterfaces == null)
-                return text;
-            foreach (NetworkInterface item in availableNetworkInterfaces)
+                return macAddress;
+            foreach (NetworkInterface networkInterface in availableNetworkInterfaces)
             {
-                if (item.Id == id)
+                if (networkInterface.Id == id)
                 {
-                    string text2 = BitConverter.ToString(item.GetPhysicalAddress().GetAddressBytes());
-                    text2 = text2.Replace("-", ":");
-                    if (!string.IsNullOrEmpty(text2))
+                    string physicalAddress = BitConverter.ToString(networkInterface.GetPhysicalAddress().GetAddressBytes());
+                    physicalAddress = physicalAddress.Replace("-", ":");
+                    if (!string.IsNullOrEmpty(physicalAddress))
                     {
-                        text = text2;
+                        macAddress = physicalAddress;
                         break;
                     }
                 }
             }
-            return text;
+            return macAddress;
         }
 
         private static void GetStartAndEndAddress(IPAddress ip, IPAddress mask, out string startAddress, out string endAddress)
@@ -189,18 +189,16 @@ namespace SLICE_FirmwareUpdater
             try
             {
                 byte[] addressBytes = ip.GetAddressBytes();
-                byte[] addressBytes2 = mask.GetAddressBytes();
-                byte[] array = new byte[addressBytes.Length];
-                byte[] array2 = new byte[addressBytes.Length];
+                byte[] maskBytes = mask.GetAddressBytes();
+                byte[] startBytes = new byte[addressBytes.Length];
+                byte[] endBytes = new byte[addressBytes.Length];
                 for (int i = 0; i < addressBytes.Length; i++)
                 {
-                    array[i] = (byte)(addressBytes[i] & addressBytes2[i]);
-                    array2[i] = (byte)(addressBytes[i] | ~addressBytes2[i]);
+                    startBytes[i] = (byte)(addressBytes[i] & maskBytes[i]);
+                    endBytes[i] = (byte)(addressBytes[i] | ~maskBytes[i]);
                 }
-                IPAddress iPAddress = new IPAddress(array);
-                IPAddress iPAddress2 = new IPAddress(array2);
-                startAddress = iPAddress.ToString();
-                endAddress = iPAddress2.ToString();
+                startAddress = new IPAddress(startBytes).ToString();
+                endAddress = new IPAddress(endBytes).ToString();
             }
             catch (Exception ex)
             {
@@ -215,17 +213,17 @@ namespace SLICE_FirmwareUpdater
         /// </summary>
         public DiscoveredSlice[] AutoDiscoverMulticast(CancellationToken cancelToken, bool discoverParents = true )
         {
-            var dd = new List<DiscoveredSlice>();
-            var multi = new MulticastAutoDiscover(GetAvailableHosts(true).ToArray()) { BindingList = new SortableBindingList<DiscoveredSlice>() };
-            multi.MulticastExecute(cancelToken, true);
+            var uniqueDevices = new List<DiscoveredSlice>();
+            var multicastDiscover = new MulticastAutoDiscover(GetAvailableHosts(true).ToArray()) { BindingList = new SortableBindingList<DiscoveredSlice>() };
+            multicastDiscover.MulticastExecute(cancelToken, true);
             var dictParents = new Dictionary<string, DiscoveredSlice>();
-            foreach (var device in multi.BindingList)
+            foreach (var device in multicastDiscover.BindingList)
             {
-                if (dd.Any(p => p.Ip == device.Ip))
+                if (uniqueDevices.Any(p => p.Ip == device.Ip))
                     continue;
-                dd.Add(device);
+                uniqueDevices.Add(device);
                 if (discoverParents)
-                    dictParents[ (device.Mac).Replace('-',':').ToUpper() ] = device;
+                    dictParents[device.Mac.Replace('-', ':').ToUpper()] = device;
 
             }
             // Cleared and refilled under _multicastLock, as GetDiscoveredDevices reads the list
@@ -233,7 +231,7 @@ namespace SLICE_FirmwareUpdater
             lock (_multicastLock)
             {
                 _discoveredDevices.Clear();
-                foreach (var device in dd)
+                foreach (var device in uniqueDevices)
                     _discoveredDevices.Add(device);
                 return _discoveredDevices.ToArray();
             }
@@ -245,17 +243,17 @@ namespace SLICE_FirmwareUpdater
         private void DiscoveryWork(MulticastCommands.DeviceClasses[] deviceFilter, CancellationToken ct, bool discoverParents = true)
         {
             //this function essentially does Multicast discovery over and over until cancelled.
-            bool cancelToken = !ct.IsCancellationRequested;
+            bool keepScanning = !ct.IsCancellationRequested;
             ClearDiscoveredDevices();
-            while (cancelToken)
+            while (keepScanning)
             {
-                var discovered = AutoDiscoverMulticast(ct, discoverParents).ToArray();
-                var tempList = deviceFilter?.Count() > 0 ? discovered.Where(x => deviceFilter.Contains(x.DevClass)).ToArray() : discovered;
-                UpdateDevices(tempList);
+                var discovered = AutoDiscoverMulticast(ct, discoverParents);
+                var filtered = deviceFilter?.Count() > 0 ? discovered.Where(x => deviceFilter.Contains(x.DevClass)).ToArray() : discovered;
+                UpdateDevices(filtered);
                 // Pauses one second between scans but wakes at once when cancelled, so Stop does
                 // not wait out the full delay.
                 ct.WaitHandle.WaitOne(1000);
-                cancelToken = !ct.IsCancellationRequested;
+                keepScanning = !ct.IsCancellationRequested;
             }
         }
         private void UpdateDevices(DiscoveredSlice[] devices)
