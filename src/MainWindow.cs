@@ -61,7 +61,7 @@ namespace SLICE_FirmwareUpdater
 
         private static string GetLogStartMessage()
         {
-            return $"Application: {"SLICE_FirmwareUpdater"} {Resources.MainWindow_BuildVersionPreamble}{GetVersionString()}{Resources.MainWindow_BuildVersionPostamble}" + Environment.NewLine +
+            return $"Application: SLICE_FirmwareUpdater {Resources.MainWindow_BuildVersionPreamble}{GetVersionString()}{Resources.MainWindow_BuildVersionPostamble}" + Environment.NewLine +
                    $"OS:          {Environment.OSVersion}" + Environment.NewLine +
                    $"MachineName: {Environment.MachineName}" + Environment.NewLine +
                    $"Environment: {Environment.Version}" + Environment.NewLine +
@@ -109,7 +109,7 @@ namespace SLICE_FirmwareUpdater
         {
             // Log file is capped at 4 * 1024 * 1024 = 4,194,304 bytes; it is written under the
             // Logs folder relative to the working directory.
-            _logger = new TextLogger(@"Logs\" + "SLICE_FirmwareUpdater.log", OnLoggerException, 4 * 1024 * 1024);
+            _logger = new TextLogger(@"Logs\SLICE_FirmwareUpdater.log", OnLoggerException, 4 * 1024 * 1024);
             _logger.LogStartMessage = GetLogStartMessage();
             APILogger.Writer = LogStuff;
         }
@@ -217,7 +217,7 @@ namespace SLICE_FirmwareUpdater
         private void InitializeDG()
         {
             dg_DAS_List.AutoGenerateColumns = false;
-            foreach (ColumnNames columnName in ((ColumnNames[])Enum.GetValues(typeof(ColumnNames))).Cast<ColumnNames>().ToArray())
+            foreach (ColumnNames columnName in Enum.GetValues(typeof(ColumnNames)))
             {
                 dg_DAS_List.Columns.Add(columnName.ToString(), columnName.ToString());
                 dg_DAS_List.Columns[columnName.ToString()].AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
